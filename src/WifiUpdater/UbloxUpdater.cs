@@ -89,6 +89,7 @@ namespace WifiUpdater
             process.WaitForExit(250000);
             if (process.HasExited)
             {
+                process.WaitForExit(); // ждём, пока обработчики дочитают вывод
                 // Success depends only on this exact phrase in the tool output, not on the exit
                 // code.
                 if (output.ToString().Contains("Device firmware successfully updated."))
