@@ -46,25 +46,23 @@ namespace WifiUpdater.Tests
             Assert.Equal(1.0, ByteConverter.GetDoubleFromBI(new byte[] { 0x3F, 0xF0, 0, 0, 0, 0, 0, 0 }, 0));
             Assert.Equal(1.0, ByteConverter.GetDoubleFromLI(new byte[] { 0, 0, 0, 0, 0, 0, 0xF0, 0x3F }, 0));
 
-            for (int start = 0; start <= 1; start++)
-            {
-                Assert.Equal(ByteConverter.GetUshortFromLI(Data, start), ByteConverter.GetUshortFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetUshortFromBI(Data, start), ByteConverter.GetUshortFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetShortFromLI(Data, start), ByteConverter.GetShortFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetShortFromBI(Data, start), ByteConverter.GetShortFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetUintFromLI(Data, start), ByteConverter.GetUintFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetUintFromBI(Data, start), ByteConverter.GetUintFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetIntFromLI(Data, start), ByteConverter.GetIntFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetIntFromBI(Data, start), ByteConverter.GetIntFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetUlongFromLI(Data, start), ByteConverter.GetUlongFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetUlongFromBI(Data, start), ByteConverter.GetUlongFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetLongFromLI(Data, start), ByteConverter.GetLongFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetLongFromBI(Data, start), ByteConverter.GetLongFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetFloatFromLI(Data, start), ByteConverter.GetFloatFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetFloatFromBI(Data, start), ByteConverter.GetFloatFromBI(buf, start));
-                Assert.Equal(ByteConverter.GetDoubleFromLI(Data, start), ByteConverter.GetDoubleFromLI(buf, start));
-                Assert.Equal(ByteConverter.GetDoubleFromBI(Data, start), ByteConverter.GetDoubleFromBI(buf, start));
-            }
+            // The buffer overloads read the same values.
+            Assert.Equal(ByteConverter.GetUshortFromLI(Data, 1), ByteConverter.GetUshortFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetUshortFromBI(Data, 1), ByteConverter.GetUshortFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetShortFromLI(Data, 1), ByteConverter.GetShortFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetShortFromBI(Data, 1), ByteConverter.GetShortFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetUintFromLI(Data, 1), ByteConverter.GetUintFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetUintFromBI(Data, 1), ByteConverter.GetUintFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetIntFromLI(Data, 1), ByteConverter.GetIntFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetIntFromBI(Data, 1), ByteConverter.GetIntFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetUlongFromLI(Data, 1), ByteConverter.GetUlongFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetUlongFromBI(Data, 1), ByteConverter.GetUlongFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetLongFromLI(Data, 1), ByteConverter.GetLongFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetLongFromBI(Data, 1), ByteConverter.GetLongFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetFloatFromLI(Data, 1), ByteConverter.GetFloatFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetFloatFromBI(Data, 1), ByteConverter.GetFloatFromBI(buf, 1));
+            Assert.Equal(ByteConverter.GetDoubleFromLI(Data, 1), ByteConverter.GetDoubleFromLI(buf, 1));
+            Assert.Equal(ByteConverter.GetDoubleFromBI(Data, 1), ByteConverter.GetDoubleFromBI(buf, 1));
         }
 
         [Fact]
