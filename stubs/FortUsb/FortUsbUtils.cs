@@ -49,7 +49,7 @@ namespace FortUsbUtils
 
     public class FortWatcher
     {
-        public const string DevicesFile = "usb_devices.txt";
+        private const string DevicesFile = "usb_devices.txt";
 
         private Timer timer;
 

@@ -41,9 +41,7 @@ namespace WifiUpdater.Tests
         /// </summary>
         public void Plug(params string[] devices)
         {
-            string file = Path.Combine(folder, "usb_devices.txt");
-            File.WriteAllLines(file + ".new", devices);
-            File.Copy(file + ".new", file, true);
+            File.WriteAllLines(Path.Combine(folder, "usb_devices.txt"), devices);
         }
 
         public static void WaitUntil(Func<bool> condition, string what)
