@@ -338,10 +338,9 @@ namespace WifiUpdater
         }
         public static uint SetBit(uint num, int bitPosition, bool value)
         {
-            // An out-of-range position returns 0, not num, so the caller loses the whole input
-            // value.
+            // An out-of-range position returns num unchanged.
             if (bitPosition > 31 || bitPosition < 0)
-                return 0;
+                return num;
 
             if (value)
                 num |= (uint)(1 << bitPosition);
@@ -382,10 +381,9 @@ namespace WifiUpdater
             {
                 return 0;
             }
-            // The mask is built in int, so length 32 shifts by 32 mod 32, which is 0. The mask
-            // then becomes 0 and the result is always 0. With start 4 and length 4, 0xAB gives
-            // 0xA.
-            return (int)((number >> start) & ((1 << length) - 1));
+            // The mask is built from the top so that length 32 keeps all bits. With start 4 and
+            // length 4, 0xAB gives 0xA.
+            return (int)((number >> start) & (uint.MaxValue >> (32 - length)));
         }
 
         /// <summary>
@@ -459,9 +457,8 @@ namespace WifiUpdater
             {
                 return 0;
             }
-            // 1UL keeps the mask 64-bit for lengths below 64. At length 64 the shift is taken mod
-            // 64, so the mask becomes 0.
-            return (long)((number >> start) & ((1UL << length) - 1));
+            // The mask is built from the top so that length 64 keeps all bits.
+            return (long)((number >> start) & (ulong.MaxValue >> (64 - length)));
         }
 
         /// <summary>
@@ -579,9 +576,8 @@ namespace WifiUpdater
         /// <returns></returns>
         private static byte FromCharacterToByte(char character, int index, int shift = 0)
         {
-            // Letters A to F and a to f become 10 to 15. Any character from 0x2A to 0x3F is
-            // treated as a digit, so characters such as '*' or ':' pass this check and produce
-            // out-of-range values. Anything else throws an exception.
+            // Letters A to F and a to f become 10 to 15, digits 0 to 9 stay as they are. Anything
+            // else throws an exception.
             byte value = (byte)character;
             if (((0x40 < value) && (0x47 > value)) || ((0x60 < value) && (0x67 > value)))
             {
@@ -593,7 +589,7 @@ namespace WifiUpdater
                         value = (byte)(((value + 10) - 0x41) << shift);
                 }
             }
-            else if ((0x29 < value) && (0x40 > value))
+            else if ((0x2F < value) && (0x3A > value))
                 value = (byte)((value - 0x30) << shift);
             else
                 throw new InvalidOperationException(String.Format("Character '{0}' at index '{1}' is not valid alphanumeric character.", character, index));

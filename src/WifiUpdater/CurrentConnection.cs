@@ -38,15 +38,20 @@ namespace WifiUpdater
 
         public void Close()
         {
+            // The watcher has no stop here, so its events are let go and polling finds no handler.
+            this.fortWatcher.DeviceConnected -= new UsbDeviceConnectedEventHandler(this.FortWatcher_DeviceConnected);
+            this.fortWatcher.DeviceDisconnected -= new UsbDeviceConnectedEventHandler(this.FortWatcher_DeviceDisconnected);
+
             try
             {
                 if (this.fortTerminal != null)
                 {
-                    // Only a normal USB connection holds a live manager to disconnect. DFU mode
-                    // never creates one.
+                    // Only a normal USB connection holds a live manager to disconnect and dispose.
+                    // DFU mode never creates one.
                     if (ConnectionType == ConnectionType.Fort112)
                     {
                         this.fortTerminal.Disconnect();
+                        this.fortTerminal.Dispose();
                     }
                 }                   
             }
@@ -95,8 +100,15 @@ namespace WifiUpdater
 
         private void FortWatcher_DeviceDisconnected(FortDevice fortDevice)
         {
-            // This re-arms connect detection. Each disconnect adds one subscription, so repeated
-            // disconnects without a connect between them stack duplicate handlers.
+            // While a terminal is connected, only its own removal counts; other devices were never
+            // handled.
+            if (this.ConnectionType == ConnectionType.Fort112 && fortDevice.FortIMEI.ToString() != this.Imei)
+            {
+                return;
+            }
+
+            // This re-arms connect detection, once even after several disconnects in a row.
+            fortWatcher.DeviceConnected -= new UsbDeviceConnectedEventHandler(FortWatcher_DeviceConnected);
             fortWatcher.DeviceConnected += new UsbDeviceConnectedEventHandler(FortWatcher_DeviceConnected);
             
             switch (fortDevice.Channeltype)

@@ -94,7 +94,7 @@ namespace WifiUpdater
             string decimalSeparater = cultureInfo.NumberFormat.NumberDecimalSeparator;
 
             // Turns either separator into the current culture's separator so double.Parse reads
-            // "1.69" and "1,69" the same way.
+            // "1.69" and "1,69" the same way, whatever that separator is.
             switch (decimalSeparater)
             {
                 case ".":
@@ -102,7 +102,7 @@ namespace WifiUpdater
                 case ",":
                     return input.Replace('.', ',');
                 default:
-                    return decimalSeparater;
+                    return input.Replace(",", decimalSeparater).Replace(".", decimalSeparater);
             }
         }
     }

@@ -44,7 +44,7 @@ namespace WifiUpdater
 
             File.WriteAllText(batchPath, "\"" + devconPath + "\" find =Ports \"*USB\\VID_0483&PID_5740*\"");
 
-            Process process = Process.Start(new ProcessStartInfo
+            using Process process = Process.Start(new ProcessStartInfo
             {
                 FileName = batchPath,
                 WindowStyle = ProcessWindowStyle.Hidden,

@@ -70,7 +70,7 @@ namespace WifiUpdater
 
             StringBuilder output = new StringBuilder(); // переменная для записи результата
             // Запускаем процесс батника upgrade_wifi.bat
-            var process = new Process();
+            using var process = new Process();
 
             process.StartInfo.UseShellExecute = false; // чтобы считать вывод
             process.StartInfo.RedirectStandardOutput = true; // чтобы считать вывод
@@ -78,8 +78,9 @@ namespace WifiUpdater
             process.StartInfo.FileName = batchPath;
             process.StartInfo.CreateNoWindow = true; // запускаем процесс без консольного окна
             // Both streams go into one buffer, so the success text may come from either of them.
-            process.OutputDataReceived += (s, e) => { output.Append(e.Data).Append("\n"); }; // события для обоих потоков
-            process.ErrorDataReceived += (s, e) => { output.Append(e.Data).Append("\n"); }; // события для обоих потоков
+            // Their handlers run on different threads, so each append holds the buffer's lock.
+            process.OutputDataReceived += (s, e) => { lock (output) output.Append(e.Data).Append("\n"); }; // события для обоих потоков
+            process.ErrorDataReceived += (s, e) => { lock (output) output.Append(e.Data).Append("\n"); }; // события для обоих потоков
 
             process.Start();
             process.BeginOutputReadLine();
@@ -156,7 +157,7 @@ namespace WifiUpdater
             string commands = "\"" + devconPath + "\" remove =Ports \"*USB\\VID_0483&PID_5740*\"";
             File.WriteAllText(batchPath, commands);
 
-            Process process = Process.Start(new ProcessStartInfo
+            using Process process = Process.Start(new ProcessStartInfo
             {
                 FileName = batchPath,
                 WindowStyle = ProcessWindowStyle.Hidden,

@@ -76,7 +76,7 @@ namespace WifiUpdater.Tests
             Assert.Equal(1, ByteConverter.GetBit(1L << 63, 63));
             Assert.Equal(0x80000001u, ByteConverter.SetBit(1, 31, true));
             Assert.Equal(0x1u, ByteConverter.SetBit(0x80000001, 31, false));
-            Assert.Equal(0u, ByteConverter.SetBit(5, 32, true));
+            Assert.Equal(5u, ByteConverter.SetBit(5, 32, true));
 
             Assert.Equal(0xA, ByteConverter.GetPartUInt(0xAB, 4, 4));
             Assert.Equal(0, ByteConverter.GetPartUInt(0xAB, 30, 4));

@@ -51,7 +51,7 @@ namespace WifiUpdater.Tests
             {
                 var connection = Connect(bench);
 
-                bench.Plug("USB 0001 356938035643809");
+                bench.Plug("USB 0001 356938035643809", "USB 0003 356938035643810");
                 WaitForLog("Подключилось устройство, IMEI - 356938035643809");
                 Assert.Equal(ConnectionType.Fort112, connection.ConnectionType);
 
@@ -67,6 +67,14 @@ namespace WifiUpdater.Tests
                 Assert.Equal(ConnectionType.Disconnected, connection.ConnectionType);
                 Assert.False(connection.ReadParamUint(VarId.ServerPort, out port));
                 Assert.Equal(uint.MaxValue, port);
+
+                // Two devices went at once, and the next terminal is still handled once.
+                lock (log) log.Clear();
+                bench.Plug("USB 0001 356938035643809");
+                WaitForLog("Подключилось устройство, IMEI - 356938035643809");
+                bench.Plug();
+                WaitForLog("Отключилось устройство, IMEI - 356938035643809");
+                lock (log) Assert.Single(log, m => m.Item1 == "Подключилось устройство, IMEI - 356938035643809");
             }
         }
 
