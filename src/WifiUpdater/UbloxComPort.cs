@@ -136,14 +136,14 @@ namespace WifiUpdater
         public byte[] ReadBytes(int count)
         {
             int i = 0;
-            int tmp = -1;
+            int received = -1;
             byte[] arr = new byte[count];
 
             for(; i<count; i++)
             {
                 try
                 {
-                    tmp = serialPort.ReadByte();
+                    received = serialPort.ReadByte();
                 }
                 catch
                 {
@@ -151,13 +151,13 @@ namespace WifiUpdater
                     break;
                 }
 
-                if (tmp == -1)
+                if (received == -1)
                 {
                     arr[i] = 0xFF;
                     break; 
                 }
 
-                arr[i] = Convert.ToByte(tmp);
+                arr[i] = Convert.ToByte(received);
             }
          
             return arr;
@@ -188,8 +188,8 @@ namespace WifiUpdater
 
             // Data left in the buffer is drained and logged first so it does not mix with the
             // replies below.
-            string killTrash = serialPort.ReadExisting();
-            MainForm.AddToFileLog("[" + System.DateTime.Now.ToLongTimeString() + "] trash: " + killTrash + "\r\n");
+            string trash = serialPort.ReadExisting();
+            MainForm.AddToFileLog("[" + System.DateTime.Now.ToLongTimeString() + "] trash: " + trash + "\r\n");
 
             byte[] array = new byte[3] { 0x61, 0x74, 0x0d };
             WriteBytes(array);
