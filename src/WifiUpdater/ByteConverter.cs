@@ -182,7 +182,7 @@ namespace WifiUpdater
         public static uint GetUintFromLI(byte[] data, int start)
         {
             // The first byte is the lowest. Bytes {1,0,0,0} give 1.
-            return (uint)(data[start] + ((uint)data[start + 1] << 8) + ((uint)data[start + 2] << 16) + ((uint)data[start + 3] << 24));
+            return data[start] + ((uint)data[start + 1] << 8) + ((uint)data[start + 2] << 16) + ((uint)data[start + 3] << 24);
         }
 
         /// <summary>
@@ -193,12 +193,12 @@ namespace WifiUpdater
         /// <returns></returns>
         public static uint GetUintFromLI(buffer data, int start)
         {
-            return (uint)(data[start] + ((uint)data[start + 1] << 8) + ((uint)data[start + 2] << 16) + ((uint)data[start + 3] << 24));
+            return data[start] + ((uint)data[start + 1] << 8) + ((uint)data[start + 2] << 16) + ((uint)data[start + 3] << 24);
         }
         public static uint GetUintFromBI(byte[] data, int start)
         {
             // The first byte is the highest. Bytes {0,0,1,0} give 256.
-            return (uint)(((uint)data[start] << 24) + ((uint)data[start + 1] << 16) + ((uint)data[start + 2] << 8) + data[start + 3]);
+            return ((uint)data[start] << 24) + ((uint)data[start + 1] << 16) + ((uint)data[start + 2] << 8) + data[start + 3];
         }
         /// <summary>
         /// Получение значения uint с учетом Big Indian
@@ -208,7 +208,7 @@ namespace WifiUpdater
         /// <returns></returns>
         public static uint GetUintFromBI(buffer data, int start)
         {
-            return (uint)(((uint)data[start] << 24) + ((uint)data[start + 1] << 16) + ((uint)data[start + 2] << 8) + data[start + 3]);
+            return ((uint)data[start] << 24) + ((uint)data[start + 1] << 16) + ((uint)data[start + 2] << 8) + data[start + 3];
         }
         public static int GetIntFromLI(byte[] data, int start)
         {
