@@ -157,7 +157,7 @@ namespace WifiUpdater
         {
             // Returns true for "" or an all-'0' string. A null argument throws an exception rather
             // than returning true.
-            return (s.Length == 0) ? true : s.All(ch => ch == '0');
+            return s.Length == 0 || s.All(ch => ch == '0');
         }
 
         public bool ReadParamText(VarId param, out string paramValue)

@@ -34,7 +34,7 @@ namespace WifiUpdater
                 // Keeps everything up to two characters past the first dot, e.g. "2.01b5 x" gives
                 // "2.01". With no dot, IndexOf returns -1 and the length is 2.
                 string main = FullString.Substring(0, FullString.IndexOf(".")+3);  
-                Main = SoftwareVersion.StringToDouble(main);
+                Main = StringToDouble(main);
             }
             catch (Exception ex)
             {
@@ -44,7 +44,7 @@ namespace WifiUpdater
             try
             {
                 // Only a string containing "b" has a beta part; otherwise Beta is zero.
-                if(!(FullString.IndexOf("b") == -1))
+                if (FullString.IndexOf("b") != -1)
                 {
                     string[] s = FullString.Split(' ');
                     // The beta number is read from the first space-separated token, after its
@@ -53,7 +53,7 @@ namespace WifiUpdater
                     // Leading zeros are stripped, so "b007" gives 7. An all-zero value leaves an
                     // empty string, which fails conversion and falls into the catch with Beta
                     // zero.
-                    beta = beta.TrimStart(new Char[] { '0' });
+                    beta = beta.TrimStart('0');
 
                     Beta = Convert.ToUInt32(beta);
 
@@ -75,8 +75,7 @@ namespace WifiUpdater
         {
             try
             {
-                double res = double.Parse(ReplaceSeparator(s));
-                return res;
+                return double.Parse(ReplaceSeparator(s));
             }
             catch
             {

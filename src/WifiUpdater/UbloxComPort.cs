@@ -20,7 +20,7 @@ namespace WifiUpdater
         /// Each assignment adds another handler; the getter always returns null, so handlers cannot
         /// be read back or removed here.
         /// </summary>
-        public SerialDataReceivedEventHandler DataReceived { get { return null; } set { serialPort.DataReceived += new SerialDataReceivedEventHandler(value); } }
+        public SerialDataReceivedEventHandler DataReceived { get { return null; } set { serialPort.DataReceived += value; } }
         public bool IsOpen { get { return serialPort.IsOpen; } }
         public int BaudRate { get { return serialPort.BaudRate; } }
 
@@ -189,14 +189,14 @@ namespace WifiUpdater
             // Data left in the buffer is drained and logged first so it does not mix with the
             // replies below.
             string trash = serialPort.ReadExisting();
-            MainForm.AddToFileLog("[" + System.DateTime.Now.ToLongTimeString() + "] trash: " + trash + "\r\n");
+            MainForm.AddToFileLog("[" + DateTime.Now.ToLongTimeString() + "] trash: " + trash + "\r\n");
 
             byte[] array = new byte[3] { 0x61, 0x74, 0x0d };
             WriteBytes(array);
             await Task.Delay(500);
 
             string answer = serialPort.ReadExisting();
-            MainForm.AddToFileLog("[" + System.DateTime.Now.ToLongTimeString() + "] AT answer: " + answer + "\r\n");
+            MainForm.AddToFileLog("[" + DateTime.Now.ToLongTimeString() + "] AT answer: " + answer + "\r\n");
             
             // Waits up to 10 × 0.5 s for the module to report "+STARTUP", and goes on to the
             // version query even if it never comes.
@@ -206,7 +206,7 @@ namespace WifiUpdater
                 answer = serialPort.ReadExisting();
                 if(!string.IsNullOrEmpty(answer))
                 {
-                    MainForm.AddToFileLog("[" + System.DateTime.Now.ToLongTimeString() + "] " + answer + "\r\n");
+                    MainForm.AddToFileLog("[" + DateTime.Now.ToLongTimeString() + "] " + answer + "\r\n");
                 }
 
                 if (answer.Contains("+STARTUP"))
@@ -223,11 +223,10 @@ namespace WifiUpdater
             // Upper-cased before the echo and "OK" are removed, so the returned text is upper
             // case.
             answer = serialPort.ReadExisting().ToUpper();
-            MainForm.AddToFileLog("[" + System.DateTime.Now.ToLongTimeString() + "] AT+GMR answer: " + answer + "\r\n");
+            MainForm.AddToFileLog("[" + DateTime.Now.ToLongTimeString() + "] AT+GMR answer: " + answer + "\r\n");
 
             // Leaves only the version text; any other reply lines stay joined into it.
-            string res = answer.Replace("AT+GMR", "").Replace("\r", "").Replace("\n", "").Replace("\"", "").Replace("OK", "");
-            return res;
+            return answer.Replace("AT+GMR", "").Replace("\r", "").Replace("\n", "").Replace("\"", "").Replace("OK", "");
         }
 
         public void WriteBytes(byte[] array)

@@ -44,14 +44,12 @@ namespace WifiUpdater
             // The port is null when GetPortName found no device, so flashing stops here.
             if (ubloxComPort.IsNull)
             {
-                res = "COM-порт не найден";
-                return Tuple.Create(false, res);
+                return Tuple.Create(false, "COM-порт не найден");
             }
 
             if (!File.Exists(firmware))
             {
-                res = "Файл прошивки не найден";
-                return Tuple.Create(false, res);
+                return Tuple.Create(false, "Файл прошивки не найден");
             }
 
             string flashToolPath = Path.Combine(AppContext.BaseDirectory, "ublox/FlashTool.exe");
@@ -61,7 +59,7 @@ namespace WifiUpdater
             File.WriteAllText(batchPath, 
                 "\"" + flashToolPath + "\" " + 
                 "--port=" + ubloxComPort.Name + " " +
-                "--baud=" + 115200.ToString() + " " +
+                "--baud=115200 " +
                 "--deviceName=NINA-W151 " +
                 "--secureBootEnabled=TRUE " +
                 "--updateAllImages=TRUE " +
@@ -118,7 +116,7 @@ namespace WifiUpdater
         public bool DisconnectUblox(string comPort, out string result)
         {
             // Only the presence of the port name is checked, not that it is the module's port.
-            if (!SerialPort.GetPortNames().Any(x => { return x==comPort;})) // если не нашли нужный порт
+            if (!SerialPort.GetPortNames().Contains(comPort)) // если не нашли нужный порт
             {
                 result = $"Не найден COM-порт {comPort}";
                 return false;
